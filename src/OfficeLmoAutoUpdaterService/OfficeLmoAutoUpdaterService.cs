@@ -54,12 +54,13 @@ namespace Telbeno.Lmo.AutoUpdater.Service
                     continue;
                 }
 
+                int installationsInterval = AppSettingReader.Current.InstallationsInterval;
                 DateTime endTime = DateTime.Now.AddMinutes(AppSettingReader.Current.EndTimeMinutesToAdd);
                 WordOutlookResearchbrowserProcessStatus processStatus = WordOutlookRbStatus.GetWordOutlookRbStatus;
                 while (processStatus != WordOutlookResearchbrowserProcessStatus.WordOutlookAndRbNotRunning && DateTime.Now < endTime)
                 {
-                    AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::OfficeLmoAutoUpdaterService.RunUpdatePass: Waiting for next interval " + AppSettingReader.Current.InstallationsInterval + ", status is " + processStatus);
-                    Thread.Sleep(AppSettingReader.Current.InstallationsInterval);
+                    AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::OfficeLmoAutoUpdaterService.RunUpdatePass: Waiting for next interval " + installationsInterval + ", status is " + processStatus);
+                    Thread.Sleep(installationsInterval);
                     processStatus = WordOutlookRbStatus.GetWordOutlookRbStatus;
                 }
 
