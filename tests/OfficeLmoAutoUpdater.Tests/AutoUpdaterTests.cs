@@ -50,7 +50,7 @@ namespace OfficeLmoAutoUpdater.Tests
                 autoUpdater.StartInstallation();
                 Assert.Equal("/quiet /norestart", TestEnvironment.WaitForInstallerRun(10000));
 
-                File.Delete(TestEnvironment.InstallerPath + ".ran");
+                File.Delete(TestEnvironment.InstallerRunPath);
                 new AutoUpdater(new VersionDataLoader().GetDownloadAndInstallData[0]).StartInstallation();
                 Assert.Null(TestEnvironment.WaitForInstallerRun(1000));
             }

@@ -20,6 +20,11 @@ namespace OfficeLmoAutoUpdater.Tests
     {
         public static readonly string InstallerPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZalsaRen", "Downloads", "LmoSetup.sh");
 
+        /// <summary>
+        /// The file that the served installer writes its arguments to.
+        /// </summary>
+        public static readonly string InstallerRunPath = InstallerPath + ".ran";
+
         public static void WriteVersionData(string download64Url, string download32Url)
         {
             Directory.CreateDirectory(TelbenoConfiguration.TelbenoConfigurationInstance.TelbenoUserFolderPath);
@@ -37,7 +42,7 @@ namespace OfficeLmoAutoUpdater.Tests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(InstallerPath));
             File.WriteAllText(InstallerPath, "");
-            File.Delete(InstallerPath + ".ran");
+            File.Delete(InstallerRunPath);
             Process.Start("chmod", "755 " + InstallerPath).WaitForExit();
             Environment.CurrentDirectory = Path.GetDirectoryName(InstallerPath);
         }
@@ -47,12 +52,12 @@ namespace OfficeLmoAutoUpdater.Tests
         /// </summary>
         public static string WaitForInstallerRun(int timeoutMilliseconds)
         {
-            for (int waited = 0; waited < timeoutMilliseconds && !File.Exists(InstallerPath + ".ran"); waited += 100)
+            for (int waited = 0; waited < timeoutMilliseconds && !File.Exists(InstallerRunPath); waited += 100)
             {
                 Thread.Sleep(100);
             }
             Thread.Sleep(100);
-            return File.Exists(InstallerPath + ".ran") ? File.ReadAllText(InstallerPath + ".ran").Trim() : null;
+            return File.Exists(InstallerRunPath) ? File.ReadAllText(InstallerRunPath).Trim() : null;
         }
     }
 
