@@ -76,7 +76,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         private bool Download()
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::AutoUpdater.Download: Download called");
-            bool result = false;
+            bool result = m_DownloadAndInstallData.DownloadStatus == DownloadState.Downloaded;
             try
             {
                 if ((m_DownloadAndInstallData.DownloadStatus != DownloadState.Downloaded) &&

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using Telbeno.Lmo.AutoUpdater.BusinessLogic;
 using Xunit;
 
@@ -14,11 +15,16 @@ namespace OfficeLmoAutoUpdater.Tests
                 TestEnvironment.WriteVersionData(server.Url("LmoSetup.sh"), server.Url("LmoSetup.sh"));
                 DownloadAndInstallData data = new VersionDataLoader().GetDownloadAndInstallData[0];
                 File.Delete(data.LocalDownloadPath);
+                AutoUpdater autoUpdater = new AutoUpdater(data);
 
-                new AutoUpdater(data).StartDownload();
+                autoUpdater.StartDownload();
 
                 Assert.Equal(DownloadState.Downloaded, data.DownloadStatus);
                 Assert.Equal(InstallerServer.Installer, File.ReadAllText(data.LocalDownloadPath));
+
+                // Once downloaded, another start returns at once without downloading again.
+                Assert.True(Task.Run(() => autoUpdater.StartDownload()).Wait(5000));
+                Assert.Equal(1, server.RequestCount);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Telbeno.Lmo.AutoUpdater.BusinessLogic;
+using Telbeno.Lmo.Common;
 using Xunit;
 
 namespace OfficeLmoAutoUpdater.Tests
@@ -36,11 +37,18 @@ namespace OfficeLmoAutoUpdater.Tests
         }
 
         [Fact]
-        public void GivesNoDownloadForAnEmptyUrl()
+        public void GivesNoDownloadForAnEmptyUrlOrAStatusWithoutItsEntry()
         {
             TestEnvironment.WriteVersionData("", "");
 
             Assert.Null(new VersionDataLoader().GetDownloadAndInstallData);
+
+            File.WriteAllText(TelbenoConfiguration.TelbenoConfigurationInstance.TelbenoUserFolderPath + "VersionData.xml",
+                "<versionconfig><versionupdate status=\"current\" /><versionupdatedata /></versionconfig>");
+            VersionDataLoader versionDataLoader = new VersionDataLoader();
+
+            Assert.Null(versionDataLoader.GetDownloadAndInstallData);
+            Assert.Null(versionDataLoader.GetVersionError);
         }
     }
 }

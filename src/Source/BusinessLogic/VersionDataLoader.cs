@@ -61,7 +61,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         {
             get
             {
-                return m_VersionError.ToString();
+                return m_VersionError?.ToString();
             }
         }
 
@@ -86,7 +86,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             XDocument downloadLinks = null;
             XElement downloadsNode = null;
             XElement downloadUrl = null;
-            downloadLinks = XDocument.Parse(m_VersionError.ToString());
+            downloadLinks = new XDocument(m_VersionError);
             downloadsNode = downloadLinks.XPathSelectElement("versionerror");
             if (downloadsNode == null)
             {
