@@ -81,12 +81,12 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         {
             get
             {
-                int lIntallationsInterval = 10000;
-                if (!int.TryParse(m_appSettings["installationsinterval"], out lIntallationsInterval))
+                int installationsInterval = 10000;
+                if (!int.TryParse(m_appSettings["installationsinterval"], out installationsInterval))
                 {
-                    lIntallationsInterval = 10000;
+                    installationsInterval = 10000;
                 }
-                return lIntallationsInterval;
+                return installationsInterval;
             }
         }
 

@@ -178,7 +178,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             {
                 using (Process process = new Process())
                 {
-                    process.StartInfo.WorkingDirectory = m_DownloadAndInstallData.WorkingDirectoty;
+                    process.StartInfo.WorkingDirectory = m_DownloadAndInstallData.WorkingDirectory;
                     process.StartInfo.FileName = m_DownloadAndInstallData.FileName;
                     process.StartInfo.Arguments = m_DownloadAndInstallData.Arguments;
                     process.StartInfo.Verb = "runas";
@@ -214,9 +214,9 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             }
         }
 
-        private void UpdateDownloadStatus(DownloadAndInstallData DownloadAndInstallData, DownloadState downloadState)
+        private void UpdateDownloadStatus(DownloadAndInstallData downloadAndInstallData, DownloadState downloadState)
         {
-            if (DownloadAndInstallData != null)
+            if (downloadAndInstallData != null)
             {
                 m_DownloadAndInstallData.DownloadStatus = downloadState;
             }

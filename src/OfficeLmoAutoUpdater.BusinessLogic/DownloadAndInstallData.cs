@@ -142,10 +142,10 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         public InstallerType InstallerType { get; set; }
 
         /// <summary>
-        /// Gets or sets the working directoty.
+        /// Gets or sets the working directory.
         /// </summary>
-        /// <value>The working directoty.</value>
-        public string WorkingDirectoty { get; set; }
+        /// <value>The working directory.</value>
+        public string WorkingDirectory { get; set; }
 
         /// <summary>
         /// Gets or sets the name of the file.

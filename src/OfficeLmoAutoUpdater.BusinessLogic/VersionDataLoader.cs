@@ -139,7 +139,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             downloadInstallData.DownloadRetryInterval = AppSettingReader.Current.DownloadRetryInterval;
             downloadInstallData.MaxRetryCount = AppSettingReader.Current.DownloadRetryCount;
             downloadInstallData.InstallerType = InstallerType.ExeInstaller;
-            downloadInstallData.WorkingDirectoty = Path.GetDirectoryName(downloadInstallData.LocalDownloadPath);
+            downloadInstallData.WorkingDirectory = Path.GetDirectoryName(downloadInstallData.LocalDownloadPath);
             downloadInstallData.FileName = Path.GetFileName(downloadInstallData.LocalDownloadPath);
             downloadInstallData.IsDownloadRequired = true;
 
@@ -167,7 +167,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
                     fileName = Path.GetFileName(Path.GetTempFileName());
                     AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.GetLocalDownloadPath: Prepared temporary download file name");
                 }
-                catch (IOException IOException)
+                catch (IOException ioException)
                 {
                     fileName = null;
                 }

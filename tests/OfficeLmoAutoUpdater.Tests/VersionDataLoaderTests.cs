@@ -25,7 +25,7 @@ namespace OfficeLmoAutoUpdater.Tests
             Assert.Same(data, versionDataLoader.GetDownloadAndInstallData[0]);
             Assert.Equal(new Uri("http://127.0.0.1/lmo/" + fileName), data.DownloadUri);
             Assert.Equal(Path.Combine(downloadFolder, fileName), data.LocalDownloadPath);
-            Assert.Equal(downloadFolder, data.WorkingDirectoty);
+            Assert.Equal(downloadFolder, data.WorkingDirectory);
             Assert.Equal(fileName, data.FileName);
             Assert.Equal("/quiet /norestart", data.Arguments);
             Assert.Equal(100, data.DownloadRetryInterval);
