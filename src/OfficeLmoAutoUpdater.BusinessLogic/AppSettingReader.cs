@@ -67,9 +67,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         {
             get
             {
-                string lmoInstallerArgument = "";
-                lmoInstallerArgument = m_appSettings["lmoinstallercmdlineargument"];
-                return lmoInstallerArgument;
+                return m_appSettings["lmoinstallercmdlineargument"];
             }
         }
 

@@ -30,13 +30,8 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         public void StartDownload()
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::AutoUpdater.StartDownload: Start called");
-            var downloadDataLoaderMethod = (Func<bool>)(() =>
-            {
-                return Download();
-            });
-
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::AutoUpdater.StartDownload: Calling: Retry for the first time");
-            Retry(downloadDataLoaderMethod);
+            Retry(this.Download);
         }
 
         private void Retry(Func<bool> retryMethod)
@@ -119,8 +114,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         private void DownloadFile(object data)
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::AutoUpdater.DownloadFile: Triggering file download");
-            DownloadAndInstallData downloadAndInstallData = null;
-            downloadAndInstallData = data as DownloadAndInstallData;
+            DownloadAndInstallData downloadAndInstallData = data as DownloadAndInstallData;
 
             if (downloadAndInstallData == null)
             {

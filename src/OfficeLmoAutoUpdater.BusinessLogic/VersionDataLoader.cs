@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -27,7 +26,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         /// <summary>
         /// Initializes a new instance of the <see cref="VersionDataLoader"/> class.
         /// </summary>
-       public VersionDataLoader()
+        public VersionDataLoader()
         {
             if (File.Exists(m_VersionDataXmlPath))
             {
@@ -83,11 +82,9 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         private void ReadDownloadLinks()
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.ReadDownloadLinks: Reading download links");
-            XDocument downloadLinks = null;
-            XElement downloadsNode = null;
-            XElement downloadUrl = null;
-            downloadLinks = new XDocument(m_VersionError);
-            downloadsNode = downloadLinks.XPathSelectElement("versionerror");
+            XDocument downloadLinks = new XDocument(m_VersionError);
+            XElement downloadsNode = downloadLinks.XPathSelectElement("versionerror");
+            XElement downloadUrl;
             if (downloadsNode == null)
             {
                 AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.ReadDownloadLinks: Download URL's not found in versiondata.xml");
@@ -121,15 +118,13 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             DownloadType downloadType)
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.PrepareDownloadData: Populating download data");
-            DownloadAndInstallData downloadInstallData = null;
-
             if (string.IsNullOrEmpty(downloadUri))
             {
                 return;
             }
             m_DownloadAndInstallData = new Dictionary<int, DownloadAndInstallData>();
 
-            downloadInstallData = new DownloadAndInstallData();
+            DownloadAndInstallData downloadInstallData = new DownloadAndInstallData();
             downloadInstallData.Id = m_DownloadAndInstallData.Count;
             downloadInstallData.DownloadType = downloadType;
             downloadInstallData.DownloadUri = new Uri(downloadUri);
@@ -157,9 +152,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             DownloadType downloadType)
         {
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.GetLocalDownloadPath: Preparing local download path for file");
-            string localDownloadPath = null;
-            string fileName = null;
-            fileName = GetFileName(downloadUri);
+            string fileName = GetFileName(downloadUri);
             if (string.IsNullOrEmpty(fileName))
             {
                 try
@@ -184,7 +177,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
                 AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.GetLocalDownloadPath: Prepared temporary download file name");
             }
 
-            localDownloadPath = m_DownloadPath + fileName;
+            string localDownloadPath = m_DownloadPath + fileName;
             AddInTrace.WriteLine("OfficeLmoAutoUpdaterService::VersionDataLoader.GetLocalDownloadPath: Download file path prepared");
             return localDownloadPath;
         }
@@ -205,7 +198,7 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
             string fileName = null;
             try
             {
-                fileName = downloadUri.Segments.GetValue(downloadUri.Segments.Count() - 1) as string;
+                fileName = downloadUri.Segments[downloadUri.Segments.Length - 1];
             }
             catch (ArgumentException argumentEx)
             {

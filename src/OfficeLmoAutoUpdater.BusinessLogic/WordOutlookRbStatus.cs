@@ -56,32 +56,28 @@ namespace Telbeno.Lmo.AutoUpdater.BusinessLogic
         {
             get
             {
-                var wordStatus = WordOutlookResearchbrowserProcessStatus.WordOutlookAndRbNotRunning;
-                WordOutlookResearchbrowserProcessStatus outlookStatus = WordOutlookResearchbrowserProcessStatus.WordOutlookAndRbNotRunning;
-                WordOutlookResearchbrowserProcessStatus researchbrowserStatus = WordOutlookResearchbrowserProcessStatus.WordOutlookAndRbNotRunning;
-                var processStatus = WordOutlookResearchbrowserProcessStatus.WordOutlookAndRbNotRunning;
-                wordStatus = WordOutlookResearchbrowserProcessStatus.None;
+                var wordStatus = WordOutlookResearchbrowserProcessStatus.None;
                 Process[] wordProcessResult = Telbeno.Lmo.Common.Helpers.GetProcessesByName("WINWORD");
                 if (wordProcessResult != null && wordProcessResult.Length > 0)
                 {
                     wordStatus = WordOutlookResearchbrowserProcessStatus.WordRunning;
                 }
 
-                outlookStatus = WordOutlookResearchbrowserProcessStatus.None; ;
+                var outlookStatus = WordOutlookResearchbrowserProcessStatus.None;
                 Process[] outlookProcessResult = Telbeno.Lmo.Common.Helpers.GetProcessesByName("OUTLOOK");
                 if (outlookProcessResult != null && outlookProcessResult.Length > 0)
                 {
                     outlookStatus = WordOutlookResearchbrowserProcessStatus.OutlookRunning;
                 }
 
-                researchbrowserStatus = WordOutlookResearchbrowserProcessStatus.None;
+                var researchbrowserStatus = WordOutlookResearchbrowserProcessStatus.None;
                 Process[] researchbrowserProcessResult = Telbeno.Lmo.Common.Helpers.GetProcessesByName("ResearchBrowser");
                 if (researchbrowserProcessResult != null && researchbrowserProcessResult.Length > 0)
                 {
                     researchbrowserStatus = WordOutlookResearchbrowserProcessStatus.ResearchbrowserRunning;
                 }
 
-                processStatus = WordOutlookResearchbrowserProcessStatus.None;
+                var processStatus = WordOutlookResearchbrowserProcessStatus.None;
                 if ((wordStatus == WordOutlookResearchbrowserProcessStatus.None)
                     && (outlookStatus == WordOutlookResearchbrowserProcessStatus.None)
                     && (researchbrowserStatus == WordOutlookResearchbrowserProcessStatus.None))
